@@ -1,0 +1,100 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace SmsServerClient
+{
+
+    /// <summary>
+    /// Sends text messages through the platform SMS API.
+    /// </summary>
+    public class SmsSender
+    {
+        private const string Sms_MSGTYPE_TEXT = "Microsoft Text SMS Protocol";
+        private const Int32 Sms_MODE_SEND = 0x02;
+        private const Int32 SmsDE_GSM = 0x01;
+        private const Int32 SmsAT_UNKNOWN = 0x00;
+        private const Int32 SmsAT_INTERNATIONAL = 0x01;
+        private const Int32 PS_MESSAGE_OPTION_NONE = 0x00;
+        private const Int32 PS_MESSAGE_CLASS0 = 0x00;
+        private const Int32 PS_MESSAGE_CLASS1 = 0x01;
+        private const Int32 PSRO_NONE = 0x00;
+        private const Int32 Sms_OPTION_DELIVERY_NONE = 0x00;
+        private const Int32 Sms_MAX_ADDRESS_LENGTH = 128;
+
+        [DllImport("sms.dll")]
+        private static extern int SmsOpen(String ptsMessageProtocol, Int32 dwMessageModes, ref IntPtr psmshHandle, Int32 phMessageAvailableEvent);
+
+        [DllImport("sms.dll")]
+        private static extern int SmsSendMessage(IntPtr smshHandle, Int32 psmsaSmsCAddress,
+                                                 Byte[] psmsaDestinationAddress, Int32 pstValidityPeriod,
+                                                 Byte[] pbData, Int32 dwDataSize,
+                                                 Byte[] pbProviderSpecificData, Int32 dwProviderSpecificDataSize,
+                                                 Int32 smsdeDataEncoding, Int32 dwOptions, Int32 psmsmidMessageID);
+
+        [DllImport("sms.dll")]
+        private static extern int SmsClose (IntPtr smshHandle);
+
+        /// <summary>
+        /// Returns 0 on success, -1 if opening failed, -2 if sending failed, and -3 if closing
+        /// failed. A close failure overrides -2.
+        /// </summary>
+        public static int SendSms(string Number, string Message)
+        {
+            int retVal = 0;
+            IntPtr pmshHandle = new IntPtr(0);
+            // The address buffer is a 4-byte address type of 0, matching SmsAT_UNKNOWN, followed
+            // by the number as UTF-16. For example, "12" gives 4 + 4 = 8 bytes.
+            Byte[] smsaSmsCAddress = BitConverter.GetBytes(0);
+
+            Byte[] smsaDestinationAddress = System.Text.Encoding.Unicode.GetBytes(Number);
+            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + smsaDestinationAddress.Length];
+            Array.Copy(smsaSmsCAddress, 0, smsaDestinationAddress2, 0, smsaSmsCAddress.Length);
+            Array.Copy(smsaDestinationAddress, 0, smsaDestinationAddress2, smsaSmsCAddress.Length, smsaDestinationAddress.Length);
+
+            // The provider data is three 4-byte ints with values 0, 1 and 0, in that order, giving
+            // 12 bytes. Their order must not change.
+            Byte[] smsdeDataEncoding = BitConverter.GetBytes(0);
+            Byte[] smsmpOption = BitConverter.GetBytes(1);
+            Byte[] smsroRequestStatusReport = BitConverter.GetBytes(0);
+            Byte[] providerSpecificData = new Byte[smsdeDataEncoding.Length + smsmpOption.Length + smsroRequestStatusReport.Length];
+            Array.Copy(smsdeDataEncoding, 0, providerSpecificData, 0, smsdeDataEncoding.Length);
+            Array.Copy(smsmpOption, 0, providerSpecificData, smsdeDataEncoding.Length, smsmpOption.Length);
+            Array.Copy(smsroRequestStatusReport, 0, providerSpecificData, smsdeDataEncoding.Length + smsmpOption.Length, smsroRequestStatusReport.Length);
+
+            // The body is UTF-16, so its size in bytes is twice the character count. For example,
+            // "Hi" gives 4 bytes.
+            Byte[] data = System.Text.Encoding.Unicode.GetBytes(Message);
+
+            // A zero event argument means no message-available event is requested, and the handle
+            // is opened for sending only.
+            int lret = SmsOpen(Sms_MSGTYPE_TEXT, Sms_MODE_SEND, ref pmshHandle, 0);
+            if (lret != 0)
+            {
+                retVal = -1;
+            }
+            if(retVal == 0)
+            {
+                int jj = 0;
+                // The zeros for the SMSC address, validity period, options and message ID are
+                // passed as null or zero values.
+                jj = SmsSendMessage(pmshHandle, 0, smsaDestinationAddress2, 0, data, data.Length, providerSpecificData, providerSpecificData.Length, SmsDE_GSM, 0, 0);
+                if (jj != 0)
+                {
+                    retVal = -2;
+                }
+            }
+            // The handle is closed after a failed send too, but never after a failed open, because
+            // no handle was obtained.
+            if(retVal == 0 || retVal == -2)
+            {
+                if (SmsClose(pmshHandle) != 0)
+                {
+                    retVal = -3;
+                }
+            }
+            pmshHandle = IntPtr.Zero;
+            return retVal;
+        }
+    }
+}
