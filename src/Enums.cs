@@ -31,7 +31,7 @@ namespace SmsServerClient
     }
     internal enum MessageTypeEnum
     {
-        Sms = 0,
+        SMS = 0,
         Command = 1,
         DeliveryReport = 2,
         UnKnown = 3

@@ -36,8 +36,8 @@ namespace SmsServerClient
         {
 
             // Get the config file directory, which assumes the config is in the same directory as the application assembly
-            m_settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            m_settingsPath = m_settingsPath + "\\Settings.xml";
+            m_settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            m_settingsPath = m_settingsPath + Path.DirectorySeparatorChar + "Settings.xml";
 
             // Check the file exists
             if (!File.Exists(m_settingsPath))
@@ -154,7 +154,7 @@ namespace SmsServerClient
                 m_settings.Set("TcpPort", value.ToString());
                 // Saves the new port settings in the Registry as well so that other applications
                 // can retrieve it.
-                RegistryKey _RegKey = Registry.LocalMachine.CreateSubKey(@"\Software\ELVILIA");
+                RegistryKey _RegKey = Registry.LocalMachine.CreateSubKey(@"Software\ELVILIA");
                 // CreateSubKey opens the key, or creates it if missing. The port is stored as a
                 // string.
                 _RegKey.SetValue("TcpPort", value.ToString());

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SmsServerClient.Tests
+{
+    /// <summary>
+    /// Starts the program as Program.Main does, with the stand-in phone's files in a working folder
+    /// of its own, and reads its window.
+    /// </summary>
+    internal sealed class RunningProgram : IDisposable
+    {
+        public readonly string Folder;
+        public readonly ConnectForm Form;
+        private readonly Thread m_thread;
+
+        public RunningProgram()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "SmsServerClientTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
+            ConnectForm form = null;
+            ManualResetEvent shown = new ManualResetEvent(false);
+            m_thread = new Thread(() =>
+            {
+                form = new ConnectForm();
+                form.Shown += delegate { shown.Set(); };
+                Application.Run(form);
+            });
+            m_thread.Start();
+            Assert.True(shown.WaitOne(10000), "the window was not shown");
+            Form = form;
+            WaitFor(() => Status == "Listening port:" + Settings.TcpPort);
+        }
+
+        public string Status { get { return Text("ConnectionStatusTextBox"); } }
+        public string Info { get { return Text("InfoTextBox"); } }
+        public string Stats { get { return Text("StatTextBox"); } }
+        public bool Ended { get { return m_thread.Join(10000); } }
+
+        public string PhoneFile(string name)
+        {
+            return Path.Combine(Folder, name);
+        }
+
+        public Server Connect()
+        {
+            Server server = new Server(Settings.TcpPort);
+            WaitFor(() => Status == "Connected via TCP");
+            return server;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition(), "waited 10 s in vain");
+        }
+
+        private string Text(string name)
+        {
+            Control box = Form.Controls[name];
+            return m_thread.IsAlive ? (string)Form.Invoke(new Func<string>(() => box.Text)) : box.Text;
+        }
+
+        public void Dispose()
+        {
+            if (m_thread.IsAlive)
+            {
+                Form.Invoke(new Action(Form.Close));
+            }
+            Assert.True(m_thread.Join(10000), "the program did not end");
+        }
+    }
+
+    /// <summary>The desktop SMS server's end of the connection.</summary>
+    internal sealed class Server : IDisposable
+    {
+        private readonly TcpClient m_client;
+        private readonly NetworkStream m_stream;
+
+        public Server(int port)
+        {
+            m_client = new TcpClient("127.0.0.1", port);
+            m_stream = m_client.GetStream();
+            m_stream.ReadTimeout = 10000;
+        }
+
+        /// <summary>Frames a message as the program does: byte 1, the length + 1, byte 2.</summary>
+        public static byte[] Packet(string message)
+        {
+            return Encoding.UTF8.GetBytes(message + "\x01" + (message.Length + 1) + "\x02");
+        }
+
+        public void Send(string message)
+        {
+            byte[] data = Packet(message);
+            m_stream.Write(data, 0, data.Length);
+        }
+
+        /// <summary>The next packet's fields without its length, or null when the connection ended.</summary>
+        public string[] Receive()
+        {
+            List<byte> packet = new List<byte>();
+            int b;
+            while ((b = m_stream.ReadByte()) != 2)
+            {
+                if (b < 0)
+                {
+                    return null;
+                }
+                packet.Add((byte)b);
+            }
+            string[] fields = Encoding.UTF8.GetString(packet.ToArray()).Split('\x01');
+            Array.Resize(ref fields, fields.Length - 1);
+            return fields;
+        }
+
+        public void Dispose()
+        {
+            m_client.Close();
+        }
+    }
+}
