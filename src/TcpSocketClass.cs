@@ -160,6 +160,7 @@ namespace SmsServerClient
                 try
                 {
                     int iRx = WorkerSocket.EndReceive(asyn);
+                    if (iRx == 0) { Disconnect(true); return; }
 
                      byte Delimiter = Convert.ToByte(Delim.Packet);
                      char Seperator = Convert.ToChar(Delim.Field);

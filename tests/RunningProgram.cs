@@ -74,6 +74,8 @@ namespace SmsServerClient.Tests
         {
             if (m_thread.IsAlive)
             {
+                // The server's connection is closed first; the window closes once the program listens again.
+                WaitFor(() => Status == "Listening port:" + Settings.TcpPort);
                 Form.Invoke(new Action(Form.Close));
             }
             Assert.True(m_thread.Join(10000), "the program did not end");
