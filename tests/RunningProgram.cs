@@ -103,7 +103,11 @@ namespace SmsServerClient.Tests
 
         public void Send(string message)
         {
-            byte[] data = Packet(message);
+            Write(Packet(message));
+        }
+
+        public void Write(byte[] data)
+        {
             m_stream.Write(data, 0, data.Length);
         }
 

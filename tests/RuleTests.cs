@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace SmsServerClient.Tests
+{
+    public class RuleTests
+    {
+        private static SmsClass Sms(string number)
+        {
+            SmsClass sms = new SmsClass();
+            sms.Number = number;
+            sms.Body = "framed";
+            return sms;
+        }
+
+        [Fact]
+        public void PacketFramingSplitsJoinsAndDropsByLength()
+        {
+            using (RunningProgram program = new RunningProgram())
+            using (Server server = program.Connect())
+            {
+                // Two packets in one read.
+                SmsClass first = Sms("+3061"), second = Sms("+3062");
+                server.Write(Server.Packet(first.ToString()).Concat(Server.Packet(second.ToString())).ToArray());
+                Assert.Equal(first.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
+                Assert.Equal(second.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
+
+                // One packet split over two reads.
+                SmsClass split = Sms("+3063");
+                byte[] packet = Server.Packet(split.ToString());
+                server.Write(packet.Take(20).ToArray());
+                Thread.Sleep(300);
+                server.Write(packet.Skip(20).ToArray());
+                Assert.Equal(split.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
+
+                // A packet whose length field does not match is dropped; the next one is read.
+                SmsClass wrong = Sms("+3064"), next = Sms("+3065");
+                string message = wrong.ToString();
+                server.Write(System.Text.Encoding.UTF8.GetBytes(message + "\x01" + message.Length + "\x02"));
+                server.Send(next.ToString());
+                Assert.Equal(next.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
+            }
+        }
+
+        [Theory]
+        [InlineData("+12 (34) 5-6", "+123456")]
+        [InlineData(null, "")]
+        [InlineData("   ", "")]
+        [InlineData("+ext", "")]
+        public void CleanNumberKeepsPlusAndDigits(string number, string clean)
+        {
+            Assert.Equal(clean, HelperClass.CleanNumber(number));
+        }
+
+        [Fact]
+        public void FileTimesSplitIntoUnsignedHalvesAndJoinAsUtc()
+        {
+            DateTime epoch = new DateTime(1601, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            FILETIME ft = HelperClass.DateTime2FileTime(epoch.AddTicks(0x1FFFFFFFEL));
+            Assert.Equal(new uint[] { 1, 0xFFFFFFFE }, new[] { ft.dwHighDateTime, ft.dwLowDateTime });
+            FILETIME same = new FILETIME();
+            same.FromDateTime(epoch.AddTicks(0x1FFFFFFFEL));
+            Assert.Equal(ft, same);
+
+            DateTime back = HelperClass.FileTime2DateTime(ft);
+            Assert.Equal(epoch.AddTicks(0x1FFFFFFFEL), back);
+            Assert.Equal(DateTimeKind.Utc, back.Kind);
+        }
+    }
+}
