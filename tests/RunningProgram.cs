@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
@@ -17,7 +18,21 @@ namespace SmsServerClient.Tests
     {
         public readonly string Folder;
         public readonly ConnectForm Form;
-        private readonly Thread m_thread;
+        private readonly ManualResetEvent m_ended = new ManualResetEvent(false);
+        private readonly Control m_status, m_info, m_stats;
+
+        // Mono's Windows Forms posts the quit message of Application.Exit to the thread that made its
+        // first window, so the programs of a test run take turns on one thread of their own.
+        private static readonly BlockingCollection<Action> s_windowThread = StartWindowThread();
+
+        private static BlockingCollection<Action> StartWindowThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
+            Thread thread = new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); });
+            thread.IsBackground = true;
+            thread.Start();
+            return work;
+        }
 
         public RunningProgram()
         {
@@ -26,22 +41,25 @@ namespace SmsServerClient.Tests
             Directory.SetCurrentDirectory(Folder);
             ConnectForm form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
-            m_thread = new Thread(() =>
+            s_windowThread.Add(() =>
             {
                 form = new ConnectForm();
                 form.Shown += delegate { shown.Set(); };
                 Application.Run(form);
+                m_ended.Set();
             });
-            m_thread.Start();
             Assert.True(shown.WaitOne(10000), "the window was not shown");
             Form = form;
+            m_status = Form.Controls["ConnectionStatusTextBox"];
+            m_info = Form.Controls["InfoTextBox"];
+            m_stats = Form.Controls["StatTextBox"];
             WaitFor(() => Status == "Listening port:" + Settings.TcpPort);
         }
 
-        public string Status { get { return Text("ConnectionStatusTextBox"); } }
-        public string Info { get { return Text("InfoTextBox"); } }
-        public string Stats { get { return Text("StatTextBox"); } }
-        public bool Ended { get { return m_thread.Join(10000); } }
+        public string Status { get { return Text(m_status); } }
+        public string Info { get { return Text(m_info); } }
+        public string Stats { get { return Text(m_stats); } }
+        public bool Ended { get { return m_ended.WaitOne(10000); } }
 
         public string PhoneFile(string name)
         {
@@ -64,21 +82,26 @@ namespace SmsServerClient.Tests
             Assert.True(condition(), "waited 10 s in vain");
         }
 
-        private string Text(string name)
+        private string Text(Control box)
         {
-            Control box = Form.Controls[name];
-            return m_thread.IsAlive ? (string)Form.Invoke(new Func<string>(() => box.Text)) : box.Text;
+            return !m_ended.WaitOne(0) ? (string)Form.Invoke(new Func<string>(() => box.Text)) : box.Text;
         }
 
         public void Dispose()
         {
-            if (m_thread.IsAlive)
+            if (!m_ended.WaitOne(0))
             {
-                // The server's connection is closed first; the window closes once the program listens again.
-                WaitFor(() => Status == "Listening port:" + Settings.TcpPort);
-                Form.Invoke(new Action(Form.Close));
+                try
+                {
+                    // The server's connection is closed first; the window closes once the program listens again.
+                    WaitFor(() => Status == "Listening port:" + Settings.TcpPort);
+                }
+                finally
+                {
+                    Form.Invoke(new Action(Form.Close));
+                }
             }
-            Assert.True(m_thread.Join(10000), "the program did not end");
+            Assert.True(m_ended.WaitOne(10000), "the program did not end");
         }
     }
 
@@ -99,6 +122,16 @@ namespace SmsServerClient.Tests
         public static byte[] Packet(string message)
         {
             return Encoding.UTF8.GetBytes(message + "\x01" + (message.Length + 1) + "\x02");
+        }
+
+        /// <summary>A command as the program's own CommandClass writes it.</summary>
+        public static string Command(CommandTypeEnum type, string name, string value)
+        {
+            CommandClass command = new CommandClass();
+            command.Type = type;
+            command.Name = name;
+            command.Value = value;
+            return command.ToString();
         }
 
         public void Send(string message)

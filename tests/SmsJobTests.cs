@@ -15,15 +15,6 @@ namespace SmsServerClient.Tests
             return sms;
         }
 
-        private static string Command(CommandTypeEnum type, string name, string value)
-        {
-            CommandClass command = new CommandClass();
-            command.Type = type;
-            command.Name = name;
-            command.Value = value;
-            return command.ToString();
-        }
-
         [Fact]
         public void SendsAnSmsAndReportsItsDelivery()
         {
@@ -60,7 +51,7 @@ namespace SmsServerClient.Tests
                 File.WriteAllText(program.PhoneFile("inbox.txt"), (now - 7200) + "\t+301111\tOld\n" + (now - 60) + "\tBANK\tNews\n" + now + "\t+302222\tNew\n");
                 using (Server server = program.Connect())
                 {
-                    server.Send(Command(CommandTypeEnum.GetInboxMessage, "", since.Ticks.ToString()));
+                    server.Send(Server.Command(CommandTypeEnum.GetInboxMessage, "", since.Ticks.ToString()));
                     SmsClass bank = new SmsClass(server.Receive());
                     SmsClass last = new SmsClass(server.Receive());
                     Assert.Equal(new[] { "BANK", "News", "+302222", "New" }, new[] { bank.Number, bank.Body, last.Number, last.Body });
@@ -71,7 +62,7 @@ namespace SmsServerClient.Tests
                     Settings.DeleteInbox = "true";
                     try
                     {
-                        server.Send(Command(CommandTypeEnum.GetInboxMessage, "", since.Ticks.ToString()));
+                        server.Send(Server.Command(CommandTypeEnum.GetInboxMessage, "", since.Ticks.ToString()));
                         Assert.Equal("+302222", new SmsClass(server.Receive()).Number);
                         RunningProgram.WaitFor(() => program.Stats == "Sent:0 Recd:3 Fail:0");
                     }
@@ -82,7 +73,7 @@ namespace SmsServerClient.Tests
                     }
                     Assert.Equal((now - 7200) + "\t+301111\tOld\n", File.ReadAllText(program.PhoneFile("inbox.txt")));
 
-                    server.Send(Command(CommandTypeEnum.GetInboxMessage, "", "yesterday"));
+                    server.Send(Server.Command(CommandTypeEnum.GetInboxMessage, "", "yesterday"));
                     RunningProgram.WaitFor(() => program.Info.Contains("GetInboxMessage Failed:"));
                     server.Send(Sms("+3069", "still here").ToString());
                     Assert.Equal(DeliveryStatusEnum.Sent, new DeliveryReportClass(server.Receive()).Status);
@@ -98,7 +89,7 @@ namespace SmsServerClient.Tests
                 string incoming = program.PhoneFile("incoming.txt");
                 using (Server server = program.Connect())
                 {
-                    server.Send(Command(CommandTypeEnum.StartFilter, "", ""));
+                    server.Send(Server.Command(CommandTypeEnum.StartFilter, "", ""));
                     RunningProgram.WaitFor(() => program.Info.Contains("Capture Started:True"));
                     File.WriteAllText(incoming, "+306977\tCaught\n");
                     SmsClass caught = new SmsClass(server.Receive());
@@ -106,7 +97,7 @@ namespace SmsServerClient.Tests
                     Assert.Equal("", File.ReadAllText(incoming));
                     RunningProgram.WaitFor(() => program.Stats == "Sent:0 Recd:1 Fail:0");
 
-                    server.Send(Command(CommandTypeEnum.StopFilter, "", ""));
+                    server.Send(Server.Command(CommandTypeEnum.StopFilter, "", ""));
                     RunningProgram.WaitFor(() => program.Info.Contains("Capture Stopped:True"));
                     File.WriteAllText(incoming, "+306978\tLater\n");
                     Thread.Sleep(500);
