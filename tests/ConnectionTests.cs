@@ -35,8 +35,7 @@ namespace SmsServerClient.Tests
             {
                 Assert.NotEqual(taken, Settings.TcpPort);
                 Assert.InRange(Settings.TcpPort, 10000, 31999);
-                string settingsFile = Path.Combine(Path.GetDirectoryName(typeof(Settings).Assembly.Location), "Settings.xml");
-                Assert.Contains("key=\"TcpPort\" value=\"" + Settings.TcpPort + "\"", File.ReadAllText(settingsFile));
+                Assert.Contains("key=\"TcpPort\" value=\"" + Settings.TcpPort + "\"", File.ReadAllText(RunningProgram.SettingsFile));
                 Assert.Equal(Settings.TcpPort.ToString(), Registry.LocalMachine.OpenSubKey(@"Software\ELVILIA").GetValue("TcpPort"));
                 using (program.Connect())
                 {

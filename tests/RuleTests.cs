@@ -7,14 +7,6 @@ namespace SmsServerClient.Tests
 {
     public class RuleTests
     {
-        private static SmsClass Sms(string number)
-        {
-            SmsClass sms = new SmsClass();
-            sms.Number = number;
-            sms.Body = "framed";
-            return sms;
-        }
-
         [Fact]
         public void PacketFramingSplitsJoinsAndDropsByLength()
         {
@@ -22,13 +14,13 @@ namespace SmsServerClient.Tests
             using (Server server = program.Connect())
             {
                 // Two packets in one read.
-                SmsClass first = Sms("+3061"), second = Sms("+3062");
+                SmsClass first = Server.Sms("+3061", "framed"), second = Server.Sms("+3062", "framed");
                 server.Write(Server.Packet(first.ToString()).Concat(Server.Packet(second.ToString())).ToArray());
                 Assert.Equal(first.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
                 Assert.Equal(second.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
 
                 // One packet split over two reads.
-                SmsClass split = Sms("+3063");
+                SmsClass split = Server.Sms("+3063", "framed");
                 byte[] packet = Server.Packet(split.ToString());
                 server.Write(packet.Take(20).ToArray());
                 Thread.Sleep(300);
@@ -36,7 +28,7 @@ namespace SmsServerClient.Tests
                 Assert.Equal(split.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
 
                 // A packet whose length field does not match is dropped; the next one is read.
-                SmsClass wrong = Sms("+3064"), next = Sms("+3065");
+                SmsClass wrong = Server.Sms("+3064", "framed"), next = Server.Sms("+3065", "framed");
                 string message = wrong.ToString();
                 server.Write(System.Text.Encoding.UTF8.GetBytes(message + "\x01" + message.Length + "\x02"));
                 server.Send(next.ToString());

@@ -16,6 +16,7 @@ namespace SmsServerClient.Tests
     /// </summary>
     internal sealed class RunningProgram : IDisposable
     {
+        public static readonly string SettingsFile = Path.Combine(Path.GetDirectoryName(typeof(Settings).Assembly.Location), "Settings.xml");
         public readonly string Folder;
         public readonly ConnectForm Form;
         private readonly ManualResetEvent m_ended = new ManualResetEvent(false);
@@ -122,6 +123,15 @@ namespace SmsServerClient.Tests
         public static byte[] Packet(string message)
         {
             return Encoding.UTF8.GetBytes(message + "\x01" + (message.Length + 1) + "\x02");
+        }
+
+        /// <summary>An SMS as the program's own SmsClass writes it.</summary>
+        public static SmsClass Sms(string number, string body)
+        {
+            SmsClass sms = new SmsClass();
+            sms.Number = number;
+            sms.Body = body;
+            return sms;
         }
 
         /// <summary>A command as the program's own CommandClass writes it.</summary>

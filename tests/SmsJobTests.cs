@@ -7,14 +7,6 @@ namespace SmsServerClient.Tests
 {
     public class SmsJobTests
     {
-        private static SmsClass Sms(string number, string body)
-        {
-            SmsClass sms = new SmsClass();
-            sms.Number = number;
-            sms.Body = body;
-            return sms;
-        }
-
         [Fact]
         public void SendsAnSmsAndReportsItsDelivery()
         {
@@ -22,7 +14,7 @@ namespace SmsServerClient.Tests
             {
                 using (Server server = program.Connect())
                 {
-                    SmsClass sms = Sms("+306912345", "Hello, café");
+                    SmsClass sms = Server.Sms("+306912345", "Hello, café");
                     server.Send(sms.ToString());
                     DeliveryReportClass report = new DeliveryReportClass(server.Receive());
                     Assert.Equal(sms.MessageID, report.MessageID);
@@ -30,7 +22,7 @@ namespace SmsServerClient.Tests
                     Assert.Equal("+306912345\tHello, café\n", File.ReadAllText(program.PhoneFile("sent.txt")));
                     RunningProgram.WaitFor(() => program.Stats == "Sent:1 Recd:0 Fail:0");
 
-                    SmsClass noNumber = Sms("", "to nobody");
+                    SmsClass noNumber = Server.Sms("", "to nobody");
                     server.Send(noNumber.ToString());
                     report = new DeliveryReportClass(server.Receive());
                     Assert.Equal(noNumber.MessageID, report.MessageID);
@@ -75,7 +67,7 @@ namespace SmsServerClient.Tests
 
                     server.Send(Server.Command(CommandTypeEnum.GetInboxMessage, "", "yesterday"));
                     RunningProgram.WaitFor(() => program.Info.Contains("GetInboxMessage Failed:"));
-                    server.Send(Sms("+3069", "still here").ToString());
+                    server.Send(Server.Sms("+3069", "still here").ToString());
                     Assert.Equal(DeliveryStatusEnum.Sent, new DeliveryReportClass(server.Receive()).Status);
                 }
             }

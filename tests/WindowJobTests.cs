@@ -11,8 +11,7 @@ namespace SmsServerClient.Tests
         [Fact]
         public void SetValueSavesTheNamedSettingAtOnce()
         {
-            string settingsFile = Path.Combine(Path.GetDirectoryName(typeof(Settings).Assembly.Location), "Settings.xml");
-            string before = File.ReadAllText(settingsFile);
+            string before = File.ReadAllText(RunningProgram.SettingsFile);
             string[] names = { "DeleteInbox", "AdminNumber", "InformClient", "InformAdmin", "BlockNonNumberic" };
             using (RunningProgram program = new RunningProgram())
             using (Server server = program.Connect())
@@ -22,19 +21,19 @@ namespace SmsServerClient.Tests
                     foreach (string name in names)
                     {
                         server.Send(Server.Command(CommandTypeEnum.SetValue, name, "set-" + name));
-                        RunningProgram.WaitFor(() => File.ReadAllText(settingsFile).Contains("key=\"" + name + "\" value=\"set-" + name + "\""));
+                        RunningProgram.WaitFor(() => File.ReadAllText(RunningProgram.SettingsFile).Contains("key=\"" + name + "\" value=\"set-" + name + "\""));
                     }
-                    string saved = File.ReadAllText(settingsFile);
+                    string saved = File.ReadAllText(RunningProgram.SettingsFile);
                     server.Send(Server.Command(CommandTypeEnum.SetValue, "Colour", "red"));
                     server.Send(Server.Command(CommandTypeEnum.SetValue, "AdminNumber", "last"));
-                    RunningProgram.WaitFor(() => File.ReadAllText(settingsFile).Contains("value=\"last\""));
-                    Assert.Equal(saved.Replace("set-AdminNumber", "last"), File.ReadAllText(settingsFile));
+                    RunningProgram.WaitFor(() => File.ReadAllText(RunningProgram.SettingsFile).Contains("value=\"last\""));
+                    Assert.Equal(saved.Replace("set-AdminNumber", "last"), File.ReadAllText(RunningProgram.SettingsFile));
                 }
                 finally
                 {
                     Settings.DeleteInbox = Settings.InformClient = Settings.InformAdmin = Settings.BlockNonNumberic = "false";
                     Settings.AdminNumber = "";
-                    File.WriteAllText(settingsFile, before);
+                    File.WriteAllText(RunningProgram.SettingsFile, before);
                 }
             }
         }
