@@ -84,10 +84,10 @@ namespace SmsServerClient
             {
                 xtw.WriteStartElement("add");
                 xtw.WriteStartAttribute("key", String.Empty);
-                xtw.WriteRaw(m_settings.GetKey(i));
+                xtw.WriteString(m_settings.GetKey(i));
                 xtw.WriteEndAttribute();
                 xtw.WriteStartAttribute("value", String.Empty);
-                xtw.WriteRaw(m_settings.Get(i));
+                xtw.WriteString(m_settings.Get(i));
                 xtw.WriteEndAttribute();
                 xtw.WriteEndElement();
             }
@@ -158,6 +158,7 @@ namespace SmsServerClient
                 // CreateSubKey opens the key, or creates it if missing. The port is stored as a
                 // string.
                 _RegKey.SetValue("TcpPort", value.ToString());
+                _RegKey.Close();
             }
         }
     }

@@ -44,11 +44,12 @@ namespace SmsServerClient
             int retVal = 0;
             IntPtr pmshHandle = new IntPtr(0);
             // The address buffer is a 4-byte address type of 0, matching SmsAT_UNKNOWN, followed
-            // by the number as UTF-16. For example, "12" gives 4 + 4 = 8 bytes.
+            // by the number as UTF-16 and zeros up to the native structure's Sms_MAX_ADDRESS_LENGTH
+            // characters, so the number always ends with a NUL. For example, "12" gives 4 + 256 bytes.
             Byte[] smsaSmsCAddress = BitConverter.GetBytes(0);
 
             Byte[] smsaDestinationAddress = System.Text.Encoding.Unicode.GetBytes(Number);
-            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + smsaDestinationAddress.Length];
+            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + Math.Max(Sms_MAX_ADDRESS_LENGTH * 2, smsaDestinationAddress.Length + 2)];
             Array.Copy(smsaSmsCAddress, 0, smsaDestinationAddress2, 0, smsaSmsCAddress.Length);
             Array.Copy(smsaDestinationAddress, 0, smsaDestinationAddress2, smsaSmsCAddress.Length, smsaDestinationAddress.Length);
 

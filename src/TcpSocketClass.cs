@@ -68,6 +68,7 @@ namespace SmsServerClient
             catch (Exception ex)
             {
                 ConnectForm.WriteLogDB("Ex code 107:" + ex.Message);
+                if (m_mainSocket != null) m_mainSocket.Close();
                 m_mainSocket = null;
                 PortInUse = -1;
             }
@@ -139,6 +140,8 @@ namespace SmsServerClient
                             pfnWorkerCallBack = new AsyncCallback(this.OnDataReceived);
                         }
 
+                        // A full buffer with no packet delimiter cannot hold a packet: drop it and read on.
+                        if (Offset == 4096) Interlocked.Exchange(ref Offset, 0);
                         soc.BeginReceive(Data, Offset, 4096 - Offset, SocketFlags.None, pfnWorkerCallBack, null);
                     }
                     catch (Exception ex)

@@ -50,7 +50,7 @@ int SmsSendMessage(void *handle, int32_t smscAddress, const uint8_t *destination
                    const uint8_t *data, int32_t dataSize, const uint8_t *providerData, int32_t providerDataSize,
                    int32_t dataEncoding, int32_t options, int32_t messageId)
 {
-    /* The number follows a 4-byte address type; the caller ends it with no terminator. */
+    /* The number follows a 4-byte address type and ends with a NUL. */
     const uint8_t *number = destinationAddress + 4;
     size_t length = 0, digits = 0;
     FILE *file;

@@ -33,6 +33,12 @@ namespace SmsServerClient.Tests
                 server.Write(System.Text.Encoding.UTF8.GetBytes(message + "\x01" + message.Length + "\x02"));
                 server.Send(next.ToString());
                 Assert.Equal(next.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
+
+                // A full buffer with no delimiter is dropped; the next packet is read.
+                SmsClass afterFull = Server.Sms("+3066", "framed");
+                server.Write(System.Text.Encoding.UTF8.GetBytes(new string('x', 4096)));
+                server.Send(afterFull.ToString());
+                Assert.Equal(afterFull.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
             }
         }
 

@@ -25,9 +25,9 @@ namespace SmsServerClient.Tests
                     }
                     string saved = File.ReadAllText(RunningProgram.SettingsFile);
                     server.Send(Server.Command(CommandTypeEnum.SetValue, "Colour", "red"));
-                    server.Send(Server.Command(CommandTypeEnum.SetValue, "AdminNumber", "last"));
-                    RunningProgram.WaitFor(() => File.ReadAllText(RunningProgram.SettingsFile).Contains("value=\"last\""));
-                    Assert.Equal(saved.Replace("set-AdminNumber", "last"), File.ReadAllText(RunningProgram.SettingsFile));
+                    server.Send(Server.Command(CommandTypeEnum.SetValue, "AdminNumber", "\"A&B\" <last>"));
+                    RunningProgram.WaitFor(() => File.ReadAllText(RunningProgram.SettingsFile).Contains("last"));
+                    Assert.Equal(saved.Replace("set-AdminNumber", "&quot;A&amp;B&quot; &lt;last&gt;"), File.ReadAllText(RunningProgram.SettingsFile));
                 }
                 finally
                 {
