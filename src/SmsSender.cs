@@ -10,23 +10,23 @@ namespace SmsServerClient
     /// </summary>
     public class SmsSender
     {
-        private const string Sms_MSGTYPE_TEXT = "Microsoft Text SMS Protocol";
-        private const Int32 Sms_MODE_SEND = 0x02;
-        private const Int32 SmsDE_GSM = 0x01;
-        private const Int32 SmsAT_UNKNOWN = 0x00;
-        private const Int32 SmsAT_INTERNATIONAL = 0x01;
+        private const string SMS_MSGTYPE_TEXT = "Microsoft Text SMS Protocol";
+        private const Int32 SMS_MODE_SEND = 0x02;
+        private const Int32 SMSDE_GSM = 0x01;
+        private const Int32 SMSAT_UNKNOWN = 0x00;
+        private const Int32 SMSAT_INTERNATIONAL = 0x01;
         private const Int32 PS_MESSAGE_OPTION_NONE = 0x00;
         private const Int32 PS_MESSAGE_CLASS0 = 0x00;
         private const Int32 PS_MESSAGE_CLASS1 = 0x01;
         private const Int32 PSRO_NONE = 0x00;
-        private const Int32 Sms_OPTION_DELIVERY_NONE = 0x00;
-        private const Int32 Sms_MAX_ADDRESS_LENGTH = 128;
+        private const Int32 SMS_OPTION_DELIVERY_NONE = 0x00;
+        private const Int32 SMS_MAX_ADDRESS_LENGTH = 128;
 
         [DllImport("sms.dll")]
         private static extern int SmsOpen(String ptsMessageProtocol, Int32 dwMessageModes, ref IntPtr psmshHandle, Int32 phMessageAvailableEvent);
 
         [DllImport("sms.dll")]
-        private static extern int SmsSendMessage(IntPtr smshHandle, Int32 psmsaSmsCAddress,
+        private static extern int SmsSendMessage(IntPtr smshHandle, Int32 psmsaSMSCAddress,
                                                  Byte[] psmsaDestinationAddress, Int32 pstValidityPeriod,
                                                  Byte[] pbData, Int32 dwDataSize,
                                                  Byte[] pbProviderSpecificData, Int32 dwProviderSpecificDataSize,
@@ -43,13 +43,13 @@ namespace SmsServerClient
         {
             int retVal = 0;
             IntPtr pmshHandle = new IntPtr(0);
-            // The address buffer is a 4-byte address type of 0, matching SmsAT_UNKNOWN, followed
-            // by the number as UTF-16 and zeros up to the native structure's Sms_MAX_ADDRESS_LENGTH
+            // The address buffer is a 4-byte address type of 0, matching SMSAT_UNKNOWN, followed
+            // by the number as UTF-16 and zeros up to the native structure's SMS_MAX_ADDRESS_LENGTH
             // characters, so the number always ends with a NUL. For example, "12" gives 4 + 256 bytes.
             Byte[] smsaSmsCAddress = BitConverter.GetBytes(0);
 
             Byte[] smsaDestinationAddress = System.Text.Encoding.Unicode.GetBytes(Number);
-            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + Math.Max(Sms_MAX_ADDRESS_LENGTH * 2, smsaDestinationAddress.Length + 2)];
+            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + Math.Max(SMS_MAX_ADDRESS_LENGTH * 2, smsaDestinationAddress.Length + 2)];
             Array.Copy(smsaSmsCAddress, 0, smsaDestinationAddress2, 0, smsaSmsCAddress.Length);
             Array.Copy(smsaDestinationAddress, 0, smsaDestinationAddress2, smsaSmsCAddress.Length, smsaDestinationAddress.Length);
 
@@ -69,7 +69,7 @@ namespace SmsServerClient
 
             // A zero event argument means no message-available event is requested, and the handle
             // is opened for sending only.
-            int lret = SmsOpen(Sms_MSGTYPE_TEXT, Sms_MODE_SEND, ref pmshHandle, 0);
+            int lret = SmsOpen(SMS_MSGTYPE_TEXT, SMS_MODE_SEND, ref pmshHandle, 0);
             if (lret != 0)
             {
                 retVal = -1;
@@ -79,7 +79,7 @@ namespace SmsServerClient
                 int jj = 0;
                 // The zeros for the SMSC address, validity period, options and message ID are
                 // passed as null or zero values.
-                jj = SmsSendMessage(pmshHandle, 0, smsaDestinationAddress2, 0, data, data.Length, providerSpecificData, providerSpecificData.Length, SmsDE_GSM, 0, 0);
+                jj = SmsSendMessage(pmshHandle, 0, smsaDestinationAddress2, 0, data, data.Length, providerSpecificData, providerSpecificData.Length, SMSDE_GSM, 0, 0);
                 if (jj != 0)
                 {
                     retVal = -2;
