@@ -43,25 +43,25 @@ namespace SmsServerClient
         {
             int retVal = 0;
             IntPtr pmshHandle = new IntPtr(0);
-            // The address buffer is a 4-byte address type of 0, matching SMSAT_UNKNOWN, followed
+            // The address buffer is a 4-byte address type, SMSAT_UNKNOWN, followed
             // by the number as UTF-16 and zeros up to the native structure's SMS_MAX_ADDRESS_LENGTH
             // characters, so the number always ends with a NUL. For example, "12" gives 4 + 256 bytes.
-            Byte[] smsaSmsCAddress = BitConverter.GetBytes(0);
+            Byte[] addressType = BitConverter.GetBytes(SMSAT_UNKNOWN);
 
-            Byte[] smsaDestinationAddress = System.Text.Encoding.Unicode.GetBytes(Number);
-            Byte[] smsaDestinationAddress2 = new Byte[smsaSmsCAddress.Length + Math.Max(SMS_MAX_ADDRESS_LENGTH * 2, smsaDestinationAddress.Length + 2)];
-            Array.Copy(smsaSmsCAddress, 0, smsaDestinationAddress2, 0, smsaSmsCAddress.Length);
-            Array.Copy(smsaDestinationAddress, 0, smsaDestinationAddress2, smsaSmsCAddress.Length, smsaDestinationAddress.Length);
+            Byte[] destinationNumber = System.Text.Encoding.Unicode.GetBytes(Number);
+            Byte[] smsaDestinationAddress = new Byte[addressType.Length + Math.Max(SMS_MAX_ADDRESS_LENGTH * 2, destinationNumber.Length + 2)];
+            Array.Copy(addressType, 0, smsaDestinationAddress, 0, addressType.Length);
+            Array.Copy(destinationNumber, 0, smsaDestinationAddress, addressType.Length, destinationNumber.Length);
 
-            // The provider data is three 4-byte ints with values 0, 1 and 0, in that order, giving
-            // 12 bytes. Their order must not change.
-            Byte[] smsdeDataEncoding = BitConverter.GetBytes(0);
-            Byte[] smsmpOption = BitConverter.GetBytes(1);
-            Byte[] smsroRequestStatusReport = BitConverter.GetBytes(0);
-            Byte[] providerSpecificData = new Byte[smsdeDataEncoding.Length + smsmpOption.Length + smsroRequestStatusReport.Length];
-            Array.Copy(smsdeDataEncoding, 0, providerSpecificData, 0, smsdeDataEncoding.Length);
-            Array.Copy(smsmpOption, 0, providerSpecificData, smsdeDataEncoding.Length, smsmpOption.Length);
-            Array.Copy(smsroRequestStatusReport, 0, providerSpecificData, smsdeDataEncoding.Length + smsmpOption.Length, smsroRequestStatusReport.Length);
+            // The provider data is the message options, message class and replace option, three
+            // 4-byte ints giving 12 bytes. Their order must not change.
+            Byte[] messageOptions = BitConverter.GetBytes(PS_MESSAGE_OPTION_NONE);
+            Byte[] messageClass = BitConverter.GetBytes(PS_MESSAGE_CLASS1);
+            Byte[] replaceOption = BitConverter.GetBytes(PSRO_NONE);
+            Byte[] providerSpecificData = new Byte[messageOptions.Length + messageClass.Length + replaceOption.Length];
+            Array.Copy(messageOptions, 0, providerSpecificData, 0, messageOptions.Length);
+            Array.Copy(messageClass, 0, providerSpecificData, messageOptions.Length, messageClass.Length);
+            Array.Copy(replaceOption, 0, providerSpecificData, messageOptions.Length + messageClass.Length, replaceOption.Length);
 
             // The body is UTF-16, so its size in bytes is twice the character count. For example,
             // "Hi" gives 4 bytes.
@@ -76,11 +76,10 @@ namespace SmsServerClient
             }
             if(retVal == 0)
             {
-                int jj = 0;
-                // The zeros for the SMSC address, validity period, options and message ID are
-                // passed as null or zero values.
-                jj = SmsSendMessage(pmshHandle, 0, smsaDestinationAddress2, 0, data, data.Length, providerSpecificData, providerSpecificData.Length, SMSDE_GSM, 0, 0);
-                if (jj != 0)
+                // The SMSC address, validity period and message ID are passed as null or zero
+                // values.
+                int sendResult = SmsSendMessage(pmshHandle, 0, smsaDestinationAddress, 0, data, data.Length, providerSpecificData, providerSpecificData.Length, SMSDE_GSM, SMS_OPTION_DELIVERY_NONE, 0);
+                if (sendResult != 0)
                 {
                     retVal = -2;
                 }
