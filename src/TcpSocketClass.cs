@@ -24,7 +24,7 @@ namespace SmsServerClient
 
         public delegate void CommandReceivedDelegate(CommandClass Command);
 
-        public delegate void DeliveryReportReceivedDelegate(DeliveryReportClass Command);
+        public delegate void DeliveryReportReceivedDelegate(DeliveryReportClass Report);
 
         public delegate void ConnectedDelegate();
 
@@ -60,7 +60,7 @@ namespace SmsServerClient
                 //Start to listen...
                 m_mainSocket.Listen(1);
                 WorkerSocket = null;
-                Data = new byte[4096];
+                Data = new byte[(int)Constants.MaxMessageLength];
                 Interlocked.Exchange(ref IsConnected, 0);
                 Interlocked.Exchange(ref Offset, 0);
                 PortInUse = port;
@@ -141,8 +141,8 @@ namespace SmsServerClient
                         }
 
                         // A full buffer with no packet delimiter cannot hold a packet: drop it and read on.
-                        if (Offset == 4096) Interlocked.Exchange(ref Offset, 0);
-                        soc.BeginReceive(Data, Offset, 4096 - Offset, SocketFlags.None, pfnWorkerCallBack, null);
+                        if (Offset == (int)Constants.MaxMessageLength) Interlocked.Exchange(ref Offset, 0);
+                        soc.BeginReceive(Data, Offset, (int)Constants.MaxMessageLength - Offset, SocketFlags.None, pfnWorkerCallBack, null);
                     }
                     catch (Exception ex)
                     {
@@ -173,7 +173,7 @@ namespace SmsServerClient
                          {
                              char[] Chars = new char[Offset ];
                              System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
-                             int charLen = d.GetChars(Data, 0, Offset, Chars, 0);
+                             d.GetChars(Data, 0, Offset, Chars, 0);
                              System.String szData = new System.String(Chars);
                              string[] Fields = szData.Split(Seperator);
                              int PacketLength = 0;
@@ -295,7 +295,7 @@ namespace SmsServerClient
             }
             return true;
         }
-        internal void Disconnect(bool p)
+        internal void Disconnect(bool ShouldRestart)
         {
             if(WorkerSocket!=null)
             {
@@ -306,7 +306,7 @@ namespace SmsServerClient
              Interlocked.Exchange(ref IsConnected, 0);
             if (Disconnected != null)
             {
-                Disconnected(p);
+                Disconnected(ShouldRestart);
             }
         }
     }
