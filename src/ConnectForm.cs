@@ -93,7 +93,7 @@ namespace SmsServerClient
             while (!Sent && iRetry < 3 )
             {
                 //the function returns 0 when sending succeeded
-                Sent = SmsSender.SendSms(Message.Number, Message.Body)!=0?false:true;
+                Sent = SmsSender.SendSms(Message.Number, Message.Body) == 0;
                 iRetry++;
             }
             DeliveryReportClass DR = new DeliveryReportClass();
@@ -232,7 +232,7 @@ namespace SmsServerClient
                 int iRetry=0;
                 while (!Sent && iRetry < 3)
                 {
-                    Sent=SmsSender.SendSms(Settings.AdminNumber, "Info: The Sms Server is down")!=0?false:true;
+                    Sent=SmsSender.SendSms(Settings.AdminNumber, "Info: The Sms Server is down") == 0;
                     iRetry++;
                 }
             }

@@ -44,8 +44,7 @@ namespace SmsServerClient
         {
             // The low half is unsigned, so adding it to the shifted high half never sign-extends.
             long fileUint64 = (((long)ft.dwHighDateTime) << 32) + ft.dwLowDateTime;
-            DateTime dte = DateTime.FromFileTimeUtc(fileUint64);
-            return dte;
+            return DateTime.FromFileTimeUtc(fileUint64);
         }
 
         public static FILETIME DateTime2FileTime(DateTime dte)

@@ -12,7 +12,6 @@ namespace SmsServerClient
         [MTAThread()]
         static void Main()
         {
-            string version=Environment.OSVersion.Version.Major.ToString()+ "."+Environment.OSVersion.Version.Minor.ToString();
             Application.Run(new ConnectForm());
         }
     }

@@ -79,8 +79,7 @@ namespace SmsServerClient
             xtw.WriteStartDocument();
             xtw.WriteStartElement("configuration");
             xtw.WriteStartElement("appSettings");
-            for (int i
-                = 0; i < m_settings.Count; i++)
+            for (int i = 0; i < m_settings.Count; i++)
             {
                 xtw.WriteStartElement("add");
                 xtw.WriteStartAttribute("key", String.Empty);
