@@ -141,8 +141,8 @@ namespace SmsServerClient
                         }
 
                         // A full buffer with no packet delimiter cannot hold a packet: drop it and read on.
-                        if (Offset == (int)Constants.MaxMessageLength) Interlocked.Exchange(ref Offset, 0);
-                        soc.BeginReceive(Data, Offset, (int)Constants.MaxMessageLength - Offset, SocketFlags.None, pfnWorkerCallBack, null);
+                        if (Offset == Data.Length) Interlocked.Exchange(ref Offset, 0);
+                        soc.BeginReceive(Data, Offset, Data.Length - Offset, SocketFlags.None, pfnWorkerCallBack, null);
                     }
                     catch (Exception ex)
                     {

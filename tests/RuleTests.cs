@@ -36,7 +36,7 @@ namespace SmsServerClient.Tests
 
                 // A full buffer with no delimiter is dropped; the next packet is read.
                 SmsClass afterFull = Server.Sms("+3066", "framed");
-                server.Write(System.Text.Encoding.UTF8.GetBytes(new string('x', 4096)));
+                server.Write(System.Text.Encoding.UTF8.GetBytes(new string('x', (int)Constants.MaxMessageLength)));
                 server.Send(afterFull.ToString());
                 Assert.Equal(afterFull.MessageID, new DeliveryReportClass(server.Receive()).MessageID);
             }
